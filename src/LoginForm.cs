@@ -15,6 +15,8 @@ public class LoginForm : Form
 {
     private TextBox emailTextBox;
     private TextBox passwordTextBox;
+    private Label emailLabel;
+    private Label passwordLabel;
     private Button loginButton;
     private Button cancelButton;
     private Button forgotPasswordButton;
@@ -40,27 +42,41 @@ public class LoginForm : Form
     {
         this.emailTextBox = new System.Windows.Forms.TextBox();
         this.passwordTextBox = new System.Windows.Forms.TextBox();
+        this.emailLabel = new System.Windows.Forms.Label();
+        this.passwordLabel = new System.Windows.Forms.Label();
         this.loginButton = new System.Windows.Forms.Button();
         this.cancelButton = new System.Windows.Forms.Button();
         this.forgotPasswordButton = new System.Windows.Forms.Button();
         this.SuspendLayout();
         // 
+        // emailLabel
+        // 
+        this.emailLabel.AutoSize = true;
+        this.emailLabel.Location = new System.Drawing.Point(12, 15);
+        this.emailLabel.Name = "emailLabel";
+        this.emailLabel.Text = "E-posta";
+        // 
         // emailTextBox
         // 
-        this.emailTextBox.Location = new System.Drawing.Point(12, 12);
+        this.emailTextBox.Location = new System.Drawing.Point(70, 12);
         this.emailTextBox.Name = "emailTextBox";
-        this.emailTextBox.Size = new System.Drawing.Size(260, 20);
+        this.emailTextBox.Size = new System.Drawing.Size(202, 20);
         this.emailTextBox.TabIndex = 0;
-        this.emailTextBox.PlaceholderText = "E-posta";
+        // 
+        // passwordLabel
+        // 
+        this.passwordLabel.AutoSize = true;
+        this.passwordLabel.Location = new System.Drawing.Point(12, 41);
+        this.passwordLabel.Name = "passwordLabel";
+        this.passwordLabel.Text = "Şifre";
         // 
         // passwordTextBox
         // 
-        this.passwordTextBox.Location = new System.Drawing.Point(12, 38);
+        this.passwordTextBox.Location = new System.Drawing.Point(70, 38);
         this.passwordTextBox.Name = "passwordTextBox";
-        this.passwordTextBox.Size = new System.Drawing.Size(260, 20);
+        this.passwordTextBox.Size = new System.Drawing.Size(202, 20);
         this.passwordTextBox.TabIndex = 1;
         this.passwordTextBox.UseSystemPasswordChar = true;
-        this.passwordTextBox.PlaceholderText = "Şifre";
         // 
         // loginButton
         // 
@@ -102,6 +118,8 @@ public class LoginForm : Form
         this.Controls.Add(this.loginButton);
         this.Controls.Add(this.passwordTextBox);
         this.Controls.Add(this.emailTextBox);
+        this.Controls.Add(this.passwordLabel);
+        this.Controls.Add(this.emailLabel);
         this.Name = "LoginForm";
         this.Text = "Giriş";
 

@@ -147,6 +147,7 @@ public static class XmlProcessor
                 HttpResponseMessage response = await client.GetAsync(xsltBaseUrl + href);
                 response.EnsureSuccessStatusCode();
                 string xsltContent = await response.Content.ReadAsStringAsync();
+                Directory.CreateDirectory(Path.GetDirectoryName(xsltFilePath));
                 File.WriteAllText(xsltFilePath, xsltContent);
                 xsltCache[href] = xsltContent;
                 Logger.Log("XSLT dosyası indirildi ve kaydedildi: " + xsltFilePath, logTextBox, logFilePath);

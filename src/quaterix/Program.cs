@@ -22,10 +22,10 @@ namespace quaterix
         static readonly string roamingAppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GlobalQuateRix");
 
         // Dosya yolları
-        static readonly string logFilePath = Path.Combine(localAppDataFolder, "log.txt");
+        internal static readonly string logFilePath = Path.Combine(localAppDataFolder, "log.txt");
         static string encryptedFilePath = Path.Combine(localAppDataFolder, "encrypted_credentials.txt");
         static string computerIdFilePath = Path.Combine(localAppDataFolder, "computer_id.txt");
-        static string transferFilePath = Path.Combine(roamingAppDataFolder, "file_transfer.txt");
+        internal static string transferFilePath = Path.Combine(roamingAppDataFolder, "file_transfer.txt");
 
         // Kullanıcı bilgileri
         static string email;
@@ -84,7 +84,6 @@ namespace quaterix
 
             try
             {
-                Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
@@ -249,6 +248,16 @@ namespace quaterix
             catch (Exception ex)
             {
                 Log("Dosya yolu iletme hatası: " + ex.Message);
+            }
+        }
+
+        // Çalışan ana pencereyi sabit başlığından bulup öne getirir
+        static void BringRunningInstanceToFront()
+        {
+            IntPtr hWnd = FindWindow(null, Form1.WindowTitle);
+            if (hWnd != IntPtr.Zero)
+            {
+                SetForegroundWindow(hWnd);
             }
         }
 
