@@ -100,8 +100,11 @@ sealed class Windows : IDisposable
                 catch (InvalidOperationException) { continue; }
                 foreach (Form form in forms.Where(f => f.GetType() == MessageBoxForm && f.Visible && _seen.Add(f)))
                 {
-                    _messages.Add(form.Text + "|" + MessageBoxForm.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                    form.BeginInvoke(new Action(form.Close));
+                    string message = form.Text + "|" + MessageBoxForm.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    form.Invoke(new Action(form.Close));
+                    // the dialog it blocked takes clicks again only once the box is gone
+                    for (int i = 0; i < 100 && Application.OpenForms.Cast<Form>().Contains(form); i++) Thread.Sleep(20);
+                    _messages.Add(message);
                 }
             }
             Thread.Sleep(50);
@@ -152,13 +155,11 @@ static class Reflect
         Type type = target as Type ?? target.GetType();
         return (T)type.GetField(name, Any).GetValue(target is Type ? null : target);
     }
-
 }
 
 /// <summary>
-/// One UI thread for the whole test run, started before any window: Mono's WinForms serves one
-/// such thread well (it posts every await continuation to a control made on the first one), as
-/// the program has.
+/// One UI thread for the whole test run: Mono's WinForms serves one such thread well (it posts
+/// every await continuation to a control made on the first one), as the program has.
 /// </summary>
 static class Ui
 {
@@ -174,7 +175,12 @@ static class Ui
             invoker = new Control();
             invoker.CreateControl();
             ready.Set();
-            while (true) Application.Run(); // Application.Exit ends one loop; the next test needs another
+            while (true)
+            {
+                // Application.Exit ends one loop and takes its context away; the next test needs both
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                Application.Run();
+            }
         });
         thread.SetApartmentState(ApartmentState.STA);
         thread.IsBackground = true;
