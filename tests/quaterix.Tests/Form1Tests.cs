@@ -31,12 +31,7 @@ public class Form1Tests : IDisposable
         Directory.Delete(TempFolder, true);
     }
 
-    Form1 Open(params string[] args) => _form = Ui.Do(() =>
-    {
-        var form = new Form1(Email, "sifre", new DateTime(2026, 1, 31), args, "");
-        form.Show();
-        return form;
-    });
+    Form1 Open(params string[] args) => _form = Ui.ShowMainWindow(Email, args);
 
     string Shown => Ui.Do(() => Reflect.Get<WebView2>(_form, "webView").Text);
 

@@ -222,6 +222,16 @@ static class Ui
         mutex.Dispose();
     });
 
+    /// <summary>The main window as Program.RunMainForm makes it, shown.</summary>
+    public static Form1 ShowMainWindow(string email, params string[] args) => Do(() =>
+    {
+        var form = new Form1(email, "sifre", new DateTime(2026, 1, 31), args, "");
+        form.Show();
+        return form;
+    });
+
+    public static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
     /// <summary>Waits until the condition, read on the UI thread, holds.</summary>
     public static void Until(Func<bool> condition, int seconds = 20)
     {
