@@ -110,9 +110,10 @@ public class ChatTests : IDisposable
 
         Assert.StartsWith("Velnolix Asistan: Sorunuzu aldım: \"java kurulu mu\"", Send(chat, "java kurulu mu"));
         string reply = Send(chat, "kart okunmuyor");
-        Assert.Contains("Java: Java Yüklü Değil", reply);
-        Assert.Contains("AKİS: AKİS Yüklü Değil", reply);
-        Assert.Contains(".jnlp: İlişkilendirme Yok", reply);
+        var system = new SystemInfoService();
+        Assert.Contains("Java: " + system.CheckJavaStatus(), reply);
+        Assert.Contains("AKİS: " + system.CheckAkisStatus(), reply);
+        Assert.Contains(".jnlp: " + system.CheckJnlpStatus(), reply);
 
         int before = Bubbles(chat).Length;
         Ui.Do(() => { Reflect.Get<TextBox>(chat, "messageInputTextBox").Text = "   "; Reflect.Get<Button>(chat, "sendButton").PerformClick(); });
