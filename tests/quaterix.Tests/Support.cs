@@ -117,8 +117,6 @@ sealed class Windows : IDisposable
         return message;
     }
 
-    public bool NoMessage(int milliseconds = 500) => !_messages.TryTake(out _, milliseconds);
-
     public T WaitFor<T>(int seconds = 20) where T : Form
     {
         for (int i = 0; i < seconds * 20; i++)
