@@ -15,7 +15,6 @@ public class ProgramTests : IDisposable
 
     public ProgramTests()
     {
-        Directory.CreateDirectory(DataFolder);
         Program.Logout();
     }
 

@@ -17,6 +17,22 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>The compiler's own marker, which net48 lacks: it runs the method as the test assembly loads.</summary>
+    sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+/// <summary>
+/// The tests stand in for Program.Main wherever they make the program's windows and services
+/// themselves: prepare its data folder as Main does first, before any test class runs.
+/// </summary>
+static class Folders
+{
+    [ModuleInitializer]
+    internal static void Prepare() => Directory.CreateDirectory(Path.GetDirectoryName(Program.logFilePath));
+}
+
 static class Stub
 {
     static Process _process;
