@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -48,16 +49,26 @@ public class ChatTests : IDisposable
 
     static string[] Bubbles(ChatbotForm chat) => Ui.Do(() => Ui.All(Reflect.Get<FlowLayoutPanel>(chat, "chatFlowLayoutPanel")).OfType<Label>().Select(l => l.Text).ToArray());
 
+    /// <summary>
+    /// Sends and waits for the reply. A request that fails at once (the service down) may be
+    /// answered within the click, so the bubbles are followed as the panel adds them.
+    /// </summary>
     static string Send(ChatbotForm chat, string message)
     {
         int before = Bubbles(chat).Length;
+        var panel = Reflect.Get<FlowLayoutPanel>(chat, "chatFlowLayoutPanel");
+        var added = new List<object>();
+        ControlEventHandler follow = (sender, e) => added.Add(e.Control.Tag);
         Ui.Do(() =>
         {
+            panel.ControlAdded += follow;
             Reflect.Get<TextBox>(chat, "messageInputTextBox").Text = message;
             Reflect.Get<Button>(chat, "sendButton").PerformClick();
-            Assert.Equal("thinking_container", Reflect.Get<FlowLayoutPanel>(chat, "chatFlowLayoutPanel").Controls.Cast<Control>().Last().Tag);
         });
         Ui.Until(() => Reflect.Get<Button>(chat, "sendButton").Enabled);
+        Ui.Do(() => panel.ControlAdded -= follow);
+        // the user's bubble, the thinking bubble while the service answers, then the reply
+        Assert.Equal(new object[] { null, "thinking_container", null }, added);
         var bubbles = Bubbles(chat);
         Assert.Equal(new[] { "Siz: " + message }, bubbles.Skip(before).Take(1));
         Assert.Equal(before + 2, bubbles.Length);
@@ -107,6 +118,8 @@ public class ChatTests : IDisposable
         ConsentManager.SaveConsent(Email);
         Assert.True(OpenChat().Wait(10000));
         var chat = _windows.WaitFor<ChatbotForm>();
+        // the stored consent is posted as the chat opens; its answer adds a bubble of its own
+        Ui.Until(() => Bubbles(chat).Contains("Sistem: Açık rıza onayınız başarıyla kaydedildi."));
 
         Assert.StartsWith("Velnolix Asistan: Sorunuzu aldım: \"java kurulu mu\"", Send(chat, "java kurulu mu"));
         string reply = Send(chat, "kart okunmuyor");
