@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -204,15 +205,15 @@ public class LoginForm : Form
                     return message;
                 }
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
             {
-                string logResponse = $"HttpRequestException: {ex.Message}";
+                string logResponse = $"{ex.GetType().Name}: {ex.Message}";
                 LogResponse(logResponse);
                 return "İnternet bağlantısı yok. Lütfen bağlantınızı kontrol edin.";
             }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is JsonException || ex is KeyNotFoundException || ex is ArgumentNullException)
             {
-                string logResponse = $"JsonException: {ex.Message}";
+                string logResponse = $"{ex.GetType().Name}: {ex.Message}";
                 LogResponse(logResponse);
                 return "Sunucudan geçersiz JSON yanıtı alındı.";
             }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -117,6 +119,27 @@ public class ProgramTests : IDisposable
         Assert.False((bool)Reflect.Call(typeof(Program), "IsCredentialValid", CredentialsFile));
         File.WriteAllText(CredentialsFile, (string)Reflect.Call(typeof(Program), "EncryptCredentials", "eksik|alan"));
         Assert.False((bool)Reflect.Call(typeof(Program), "IsCredentialValid", CredentialsFile));
+    }
+
+    [Theory]
+    [InlineData("{\"status\":\"error\"}")]
+    [InlineData("{\"status\":\"error\",\"message\":null}")]
+    public void LoginAnswerWithoutItsMessageIsShownAsInvalid(string body)
+    {
+        using (var server = new HttpListener())
+        {
+            server.Prefixes.Add($"http://localhost:{Stub.Port}/");
+            server.Start();
+            server.GetContextAsync().ContinueWith(request =>
+            {
+                byte[] data = Encoding.UTF8.GetBytes(body);
+                request.Result.Response.OutputStream.Write(data, 0, data.Length);
+                request.Result.Response.Close();
+            });
+            var answer = Ui.Post(async () => Assert.Equal("Sunucudan geçersiz JSON yanıtı alındı.",
+                await (Task<string>)Reflect.Call(new LoginForm(), "ValidateCredentials", "kullanici@ornek.com", "sifre")));
+            Assert.True(answer.Wait(10000));
+        }
     }
 
     [Fact]
