@@ -109,6 +109,10 @@ namespace quaterix
             };
             mainPanel.Controls.Add(buttonPanel);
 
+            // Docking places the last-added control first, so the rows are brought to the front in
+            // reading order to stack them from the title down to the buttons.
+            foreach (Control row in new Control[] { titleLabel, contentText, spacer1, checkboxPanel, spacer2, buttonPanel }) row.BringToFront();
+
             Button acceptButton = new Button
             {
                 Text = "Kabul Ediyorum",

@@ -81,6 +81,9 @@ public class ChatTests : IDisposable
         var opening = OpenChat();
         var consent = _windows.WaitFor<ConsentForm>();
         var accept = Find<Button>(consent, "Kabul Ediyorum");
+        // read from the top: the title, the text, the tick box, then the buttons
+        int[] tops = Ui.Do(() => new Control[] { Find<Label>(consent, "Yapay Zeka"), Ui.All(consent).OfType<RichTextBox>().Single(), Find<CheckBox>(consent, "Yukarıdaki metni okudum").Parent, accept.Parent }.Select(c => c.Top).ToArray());
+        Assert.Equal(tops.OrderBy(top => top), tops);
         Assert.False(Ui.Do(() => accept.Enabled));
         Ui.Do(() => Find<CheckBox>(consent, "Yukarıdaki metni okudum").Checked = true);
         Assert.True(Ui.Do(() => accept.Enabled));
