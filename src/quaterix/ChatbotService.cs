@@ -357,10 +357,10 @@ namespace quaterix
         // Demo mod yanıtları (web service erişilemediğinde)
         private string GetDemoResponse(string userMessage)
         {
-            // The message is lowercased with the current culture, then matched in order: java,
-            // then the driver keywords, then jnlp. The first hit wins, so java jnlp gets the Java
-            // guide.
-            string message = userMessage.ToLower();
+            // The message is lowercased with the invariant culture, so a capital I becomes i on a
+            // Turkish machine too, then matched in order: java, then the driver keywords, then
+            // jnlp. The first hit wins, so java jnlp gets the Java guide.
+            string message = userMessage.ToLowerInvariant();
             string osInfo = _systemInfoService.GetOsInfo();
             string architecture = _systemInfoService.GetArchitecture();
             // The version label is used only by the driver guide below.
