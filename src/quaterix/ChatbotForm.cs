@@ -4,9 +4,9 @@
  * temporary thinking bubble animates its dots every half second. The constructor reads stored
  * consent through ConsentManager and then either opens the modal ConsentForm or reports the
  * existing consent to the service; afterwards the consent checkbox drives revoking or renewing
- * consent. Messages exist only as controls in chatFlowLayoutPanel, and both the timer tick and
- * RemoveLastMessage depend on the thinking bubble being that panel's last control during a
- * request. Closing the form stops the timer and disposes the service.
+ * consent. Messages exist only as controls in chatFlowLayoutPanel; the timer tick depends on the
+ * thinking bubble being that panel's last control during a request, and RemoveLastMessage finds
+ * it by its tag. Closing the form stops the timer and disposes the service.
  */
 using System;
 using System.Collections.Generic;
@@ -203,8 +203,8 @@ namespace quaterix
                 
                 // Düşünme animasyonunu durdur ve düşünme mesajını kaldır
                 _thinkingTimer.Stop();
-                // Removes the panel's last control, which is expected to be the thinking container
-                // appended above.
+                // Removes the thinking container appended above, even when the answer to a consent
+                // post has landed after it.
                 RemoveLastMessage();
                 
                 // Gerçek yanıtı göster
@@ -418,7 +418,8 @@ namespace quaterix
             // On an empty panel this does nothing.
             if (chatFlowLayoutPanel.Controls.Count > 0)
             {
-                Control lastControl = chatFlowLayoutPanel.Controls[chatFlowLayoutPanel.Controls.Count - 1];
+                Control lastControl = chatFlowLayoutPanel.Controls.Cast<Control>().LastOrDefault(c => c.Tag as string == "thinking_container")
+                    ?? chatFlowLayoutPanel.Controls[chatFlowLayoutPanel.Controls.Count - 1];
                 chatFlowLayoutPanel.Controls.Remove(lastControl);
                 // The control is no longer owned by the panel once removed, so it is disposed here
                 // along with its child bubble and label.
