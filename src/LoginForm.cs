@@ -168,8 +168,7 @@ public class LoginForm : Form
 
                 if (string.IsNullOrWhiteSpace(jsonResponse))
                 {
-                    string logResponse = "Sunucudan boş yanıt alındı.";
-                    LogResponse(logResponse);
+                    LogResponse("Sunucudan boş yanıt alındı.");
                     return "Sunucudan boş yanıt alındı.";
                 }
 
@@ -193,28 +192,23 @@ public class LoginForm : Form
                     }
                     else
                     {
-                        string logResponse = "Sunucudan beklenen veriler alınamadı.";
-                        LogResponse(logResponse);
+                        LogResponse("Sunucudan beklenen veriler alınamadı.");
                         return "Sunucudan beklenen veriler alınamadı.";
                     }
                 }
                 else
                 {
-                    var options = new JsonSerializerOptions { WriteIndented = true };
-                    string responseContent = JsonSerializer.Serialize(jsonElement, options);
                     return message;
                 }
             }
             catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
             {
-                string logResponse = $"{ex.GetType().Name}: {ex.Message}";
-                LogResponse(logResponse);
+                LogResponse($"{ex.GetType().Name}: {ex.Message}");
                 return "İnternet bağlantısı yok. Lütfen bağlantınızı kontrol edin.";
             }
             catch (Exception ex) when (ex is JsonException || ex is KeyNotFoundException || ex is ArgumentNullException)
             {
-                string logResponse = $"{ex.GetType().Name}: {ex.Message}";
-                LogResponse(logResponse);
+                LogResponse($"{ex.GetType().Name}: {ex.Message}");
                 return "Sunucudan geçersiz JSON yanıtı alındı.";
             }
         }
