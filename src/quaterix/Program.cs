@@ -365,7 +365,7 @@ namespace quaterix
             }
         }
 
-        // Yeni eklenen metot: Uygulamayı ".xml" dosya türü için varsayılan uygulama olarak ayarlar.
+        // Uygulamayı ".xml" dosya türü için varsayılan uygulama olarak ayarlar.
         static void SetDefaultApplicationForXml()
         {
             try
@@ -661,7 +661,7 @@ namespace quaterix
             return javaWsPath;
         }
 
-        // Yeni eklenen metot: .jnlp dosya ilişkilendirmesini düzeltir.
+        // .jnlp dosya ilişkilendirmesini düzeltir.
         // Bu metod, '/fixjnlp' argümanı ile çağrıldığında çalıştırılır.
         static void PerformJnlpFix()
         {
