@@ -115,11 +115,11 @@ namespace quaterix
             AppendMessage("Velnolix Asistan: Merhaba! Ben teknik destek asistanınızım. Java kurulumu, AKİS programı sorunları, .jnlp dosya ilişkilendirmesi gibi konularda size yardımcı olabilirim. Sorunuz nedir?", false);
             messageInputTextBox.Focus();
         }
-          /// <summary>
-          /// Enter is honoured only while sendButton is enabled. A pending reply therefore blocks
-          /// keyboard sends as well as clicks.
-          /// </summary>
-          private void MessageInputTextBox_KeyDown(object sender, KeyEventArgs e)
+        /// <summary>
+        /// Enter is honoured only while sendButton is enabled. A pending reply therefore blocks
+        /// keyboard sends as well as clicks.
+        /// </summary>
+        private void MessageInputTextBox_KeyDown(object sender, KeyEventArgs e)
         {
             // Enter tuşu ile mesaj gönder
             if (e.KeyCode == Keys.Enter && sendButton.Enabled)
