@@ -7,9 +7,6 @@
  */
 using System;
 using System.Drawing;
-using System.Text.Json;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.WinForms;
 using System.Windows.Forms;
 
 namespace quaterix
